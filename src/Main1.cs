@@ -404,6 +404,9 @@ namespace CommandMenu
         private void exit()
         {
             commandPanel.Dispose();
+            // Removes the tray icon while the display is open: under Mono, Application.Run ends
+            // without ThreadExit, and the icon's finalizer fails the process after the display closes.
+            notifyicon1.Dispose();
             timer1.Stop();
             timer1.Dispose();
             config.save();
