@@ -225,6 +225,7 @@ namespace CommandMenu
             //     <general>
             //         <layout horizontal="right" vertical="bottom" />
             //         <opacity value="0.9" />
+            //         <scale value="0.5" />
             //         <hotkey mod="..." key="..." />
             //         <visible value="false" />
             //         <lockPosition value="false" />
@@ -255,6 +256,10 @@ namespace CommandMenu
             XmlElement opacity = xmldoc.CreateElement("opacity");
             opacity.SetAttribute("value", Math.Round(instance.opacity, 2).ToString());
             general.AppendChild(opacity);
+
+            XmlElement scale = xmldoc.CreateElement("scale");
+            scale.SetAttribute("value", instance.scale.ToString());
+            general.AppendChild(scale);
 
             XmlElement hotkey = xmldoc.CreateElement("hotkey");
             // Enum member names are written and read back with Enum.Parse, so renaming MOD_KEY or
@@ -355,6 +360,9 @@ namespace CommandMenu
                         // double.Parse uses the current culture, matching the culture-formatted
                         // value written by saveConfig on the same machine.
                         instance.opacity = double.Parse(item.GetAttribute("value"));
+                        break;
+                    case "scale":
+                        instance.scale = float.Parse(item.GetAttribute("value"));
                         break;
                     case "hotkey":
                         instance.modkey = (MOD_KEY)Enum.Parse(typeof(MOD_KEY), item.GetAttribute("mod"));

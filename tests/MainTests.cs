@@ -172,6 +172,7 @@ namespace CommandMenu.Tests
             {
                 ConfigManager config = ConfigManager.getInstance();
                 Assert.Equal(0.88, config.opacity);
+                Assert.Equal(1.0f, config.scale);
                 Assert.Equal("left", config.horizontalLayout);
                 Assert.Equal("top", config.verticalLayout);
                 Assert.True(config.lockPosition);
