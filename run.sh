@@ -16,6 +16,8 @@ export DISPLAY=:${DISPLAY_NUMBER:-77} MONO_IOMAP=all LD_LIBRARY_PATH=$PWD/stubs
 Xvfb $DISPLAY -screen 0 1280x1024x24 -nolisten tcp &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 until xdotool getdisplaygeometry >/dev/null 2>&1; do sleep 0.2; done
+# Xvfb may drop a connection that opens right after another has closed.
+sleep 0.5
 openbox &
 sleep 1
 

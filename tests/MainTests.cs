@@ -43,6 +43,9 @@ namespace CommandMenu.Tests
                 target.Activate();
                 box.Focus();
                 Ui.waitFor(() => box.Focused);
+                // Mono may still hold Ctrl and Shift of an earlier hotkey as pressed: one press
+                // and release of each in the focused form clears them.
+                Ui.xdotool("key ctrl shift");
 
                 Ui.waitFor(() => panel.Visible);
                 clickItem(panel, 0);
