@@ -45,6 +45,8 @@ namespace CommandMenu
             get
             {
                 CreateParams cp = base.CreateParams;
+                // A popup without caption is not focused by a click; under Mono on X11 it is an
+                // override-redirect window, which the window manager does not focus either.
                 cp.Style |= WS_POPUP;
                 cp.ExStyle |= WS_EX_TOOLWINDOW | WS_EX_NOACTIVATE;
                 return cp;

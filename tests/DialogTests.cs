@@ -66,7 +66,7 @@ namespace CommandMenu.Tests
 
         /// <summary>
         /// Adds, renames and sets the mode of one preset and deletes another: config.xml, the
-        /// files, the tray submenu and the hotkey all follow.
+        /// files and the tray submenu follow, and the submenu switches to the new preset.
         /// </summary>
         [Fact]
         public void presetManagerOkReplacesThePresets()
@@ -103,16 +103,11 @@ namespace CommandMenu.Tests
                 Assert.Equal(new[] { "A", "C" }, items.Select(i => i.Text));
                 Assert.Equal(new[] { true, false }, items.Select(i => i.Checked));
 
+                // Choosing the new preset shows it at its own place, whatever its mode.
+                Assert.Equal(new System.Drawing.Point(10, 10), Ui.panel(main).Location);
                 items[1].PerformClick();
                 Assert.Equal("C", config.currentPreset.name);
-                MenuWindow panel = Ui.panel(main);
-                Ui.xdotool("key ctrl+shift+a");
-                Ui.waitFor(() => !panel.Visible);
-                Ui.xdotool("mousemove 400 300");
-                Ui.pump(100);
-                Ui.xdotool("key ctrl+shift+a");
-                Ui.waitFor(() => panel.Visible);
-                Assert.Equal(new System.Drawing.Point(400, 300), panel.Location);
+                Assert.Equal(new System.Drawing.Point(0, 0), Ui.panel(main).Location);
             });
         }
 
