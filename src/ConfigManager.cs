@@ -121,8 +121,9 @@ namespace CommandMenu
         }
 
         /// <summary>
-        /// A null preset means the current preset. An empty saveTo means the presets folder, with
-        /// the file named by preset.fileName. An existing file is overwritten.
+        /// A null preset means the current preset. An empty saveTo means preset.fileName, in the
+        /// presets folder unless it is rooted, as loadPreset reads it. An existing file is
+        /// overwritten.
         /// </summary>
         public void savePreset(Preset preset, string saveTo = "")
         {
@@ -141,7 +142,7 @@ namespace CommandMenu
                 // XmlDocument.Save does not create missing folders, so the presets folder is
                 // created first.
                 if (!Directory.Exists(UserAppDataPath + @"\presets\")) Directory.CreateDirectory(UserAppDataPath + @"\presets\");
-                saveTo = UserAppDataPath + @"\presets\" + fileName;
+                saveTo = Path.IsPathRooted(fileName) ? fileName : UserAppDataPath + @"\presets\" + fileName;
             }
 
             // create xml doc

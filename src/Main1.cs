@@ -153,7 +153,8 @@ namespace CommandMenu
 
 
             Application.ApplicationExit += new EventHandler(Application_ApplicationExit);
-            // Logoff or shutdown also runs exit(), which saves the config and presets.
+            // Logoff or shutdown also saves the config and presets. The panel and timer stay,
+            // since another application may still cancel the logoff.
             SystemEvents.SessionEnding += new SessionEndingEventHandler(SystemEvents_SessionEnding);
             SystemEvents.EventsThreadShutdown += new EventHandler(SystemEvents_EventsThreadShutdown);
         }
@@ -173,7 +174,7 @@ namespace CommandMenu
 
         private void SystemEvents_SessionEnding(object sender, Microsoft.Win32.SessionEndingEventArgs e)
         {
-            this.exit();
+            config.save();
         }
 
         private void timer1_Tick(object sender, EventArgs e)

@@ -2,8 +2,10 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
+using Microsoft.Win32;
 using Xunit;
 
 namespace CommandMenu.Tests
@@ -187,7 +189,23 @@ namespace CommandMenu.Tests
                 Assert.Equal(new object[] { "Default", "cursor", 30, 40 }, new object[] { p.name, p.positionMode, p.x, p.y });
                 CommandItem item = Assert.Single(p.commandList);
                 Assert.Equal(new object[] { "a<&b", "^", "{+}x", false }, new object[] { item.keyLabel, item.keyMod, item.keyValue, item.closeOnClick });
+
+                // A logoff saves at once, and the program still works if it is cancelled.
+                config.opacity = 0.5;
+                typeof(Main1).GetMethod("SystemEvents_SessionEnding", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(main, new object[] { null, new SessionEndingEventArgs(SessionEndReasons.Logoff) });
+                Assert.Contains("<opacity value=\"0.5\" />", File.ReadAllText(Path.Combine(Ui.dataPath, "config.xml")));
+                Ui.click(main, "表示する");
+                Assert.True(Ui.panel(main).Visible);
             });
+
+            // A preset listed by its full path is written back to that path.
+            Ui.writePreset("full.xml", "Full", "absolute", 10, 10);
+            string full = Path.Combine(Ui.dataPath, "full.xml");
+            File.Move(Path.Combine(Ui.dataPath, "presets", "full.xml"), full);
+            Ui.writeConfig(0, full);
+            Ui.start(main => ConfigManager.getInstance().currentPreset.x = 70);
+            Assert.Contains("x=\"70\"", File.ReadAllText(full));
         }
 
         [Fact]
