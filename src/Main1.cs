@@ -86,10 +86,9 @@ namespace CommandMenu
             ThreadExit += new EventHandler(Main_ThreadExit);
 
             // find embedded resouce stream
-            Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
-            // The name resolves to "CommandMenu.16x16.ico", so the icon must be embedded under
-            // that manifest name or objStream is null.
-            System.IO.Stream objStream = thisExe.GetManifestResourceStream("CommandMenu." + (System.IO.Path.GetFileName("16x16.ico")));
+            Assembly thisExe = Assembly.GetExecutingAssembly();
+            // The icon must be embedded under this manifest name, or objStream is null.
+            Stream objStream = thisExe.GetManifestResourceStream("CommandMenu.16x16.ico");
             Bitmap bmp = new Bitmap(objStream);
 
             miShow = new ToolStripMenuItem("表示する");
