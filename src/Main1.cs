@@ -210,8 +210,6 @@ namespace CommandMenu
 
         private void contextMenu1_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            ConfigManager config = ConfigManager.getInstance();
-
             // preset list
             miPresets.DropDownItems.Clear();
 
